@@ -256,11 +256,15 @@ namespace aspnet_genvistadb
                 if (pds == ProgressDisplayState.Open)
                 {
                     item.Tag = ProgressDisplayState.Closed;
-                    // Index 0 of the group is the row that stays visible. The later rows leave the
-                    // list only, and expanding reinserts them from item.Group.Items, so that
-                    // collection must keep them.
+                    // Index 0 of the group is the row that stays visible. Expanding reinserts the
+                    // later rows from item.Group.Items, but removing a row from the list also takes
+                    // it out of its group, so each is put back at its place.
                     for (int i = 1; i < item.Group.Items.Count; i++)
-                        lv.Items.Remove(item.Group.Items[i]);
+                    {
+                        var hidden = item.Group.Items[i];
+                        lv.Items.Remove(hidden);
+                        item.Group.Items.Insert(i, hidden);
+                    }
 
                     lv.Refresh();
                 }

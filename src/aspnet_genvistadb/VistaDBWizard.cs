@@ -600,8 +600,10 @@ namespace aspnet_genvistadb
 			}
 			public override void UpdateListView(ListView list)
 			{
-				base.UpdateListView(list);
+				// A collapsed step keeps its sub-steps only in its group, so the sub-step is
+				// looked up there rather than in the list's shown rows.
 				ListViewItem parentItem = list.Items[ParentKey];
+				UpdateItem(parentItem.Group.Items[Key]);
 				long totalPercentage = 0;
 				bool completed = true;
 				for (int i = 1; i < parentItem.Group.Items.Count; i++)
@@ -638,7 +640,7 @@ namespace aspnet_genvistadb
 				{
 					// A parent with no sub-steps yet starts collapsed, so its first sub-step stays
 					// hidden until the parent is opened.
-					parentState = (ProgressDisplayState)(parentItem.Tag = ProgressDisplayState.Close);
+					parentState = (ProgressDisplayState)(parentItem.Tag = ProgressDisplayState.Closed);
 				}
 				if (parentState == ProgressDisplayState.Open)
 				{

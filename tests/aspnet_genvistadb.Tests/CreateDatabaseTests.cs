@@ -1,0 +1,78 @@
+using System.Linq;
+using System.Windows.Forms;
+using VistaDB;
+using VistaDB.DDA;
+using Xunit;
+
+namespace aspnet_genvistadb.Tests
+{
+    public class CreateDatabaseTests
+    {
+        [Fact]
+        public void CreateBuildsEveryTableOfTheSchemaAndFinishedCloses()
+        {
+            string file = WizardRun.TempFile();
+            using (var run = new WizardRun())
+            {
+                run.Type(file);
+                Assert.Equal("Completed...", run.Run("createButton"));
+                Assert.True(run.Get(() => run.Find<ListView>("stepsListView").Groups.Cast<ListViewGroup>().SelectMany(g => g.Items.Cast<ListViewItem>()).All(i => i.Checked)));
+                run.Click("finishedButton");
+                Assert.True(run.Exited);
+            }
+
+            using (var dda = VistaDBEngine.Connections.OpenDDA())
+            using (var db = dda.OpenDatabase(file, VistaDBDatabaseOpenMode.ExclusiveReadWrite, null))
+            {
+                Assert.Equal(new[] { "aspnet_Applications", "aspnet_Membership", "aspnet_Profile", "aspnet_Roles", "aspnet_Users", "aspnet_UsersInRoles" }, db.GetTableNames().OrderBy(n => n));
+                using (var schema = db.TableSchema("aspnet_Users"))
+                {
+                    Assert.Equal(VistaDBType.NVarChar, schema["UserName"].Type);
+                    Assert.Equal(256, schema["UserName"].MaxLength);
+                    Assert.False(schema["UserName"].AllowNull);
+                    Assert.True(schema["MobileAlias"].AllowNull);
+                    Assert.Equal("1", schema.Identities["UserRowId"].SeedExpression);
+                    Assert.Equal("aspnet_Applications", schema.ForeignKeys["FK_aspnet_Users_aspnet_Applications"].PrimaryTable);
+                }
+                using (var table = db.OpenTable("aspnet_Users", false, true))
+                {
+                    Assert.True(table.RegularIndexes["PK_aspnet_Users"].Primary);
+                    Assert.True(table.RegularIndexes["UQ_aspnet_Users_UserId"].Unique);
+                    Assert.Equal("ApplicationRowId;LoweredUserName", table.RegularIndexes["IX_aspnet_Users_ApplicationRowId_LoweredUserName"].Expression);
+                    Assert.True(table.RegularIndexes["FK_aspnet_Users_aspnet_Applications"].FKConstraint);
+                }
+            }
+        }
+
+        [Fact]
+        public void ClickingAStepOpensAndClosesItsSubSteps()
+        {
+            using (var run = new WizardRun())
+            {
+                run.Type(WizardRun.TempFile());
+                run.Run("createButton");
+                var list = run.Find<ListView>("stepsListView");
+                int shown = run.Get(() => list.Items.Count);
+
+                ClickRow(run, list, "DBInit");
+                Assert.Equal(shown + 6, run.Get(() => list.Items.Count));
+                Assert.Equal("DBInit.aspnet_Applications", run.Get(() => list.Items[list.Items["DBInit"].Index + 1].Name));
+                Assert.Equal(ProgressDisplayState.Open, run.Get(() => list.Items["DBInit"].Tag));
+
+                ClickRow(run, list, "DBInit");
+                Assert.Equal(shown, run.Get(() => list.Items.Count));
+                Assert.Equal(ProgressDisplayState.Closed, run.Get(() => list.Items["DBInit"].Tag));
+            }
+        }
+
+        static void ClickRow(WizardRun run, ListView list, string step)
+        {
+            run.Do(() =>
+            {
+                var bounds = list.Items[step].Bounds;
+                var click = new MouseEventArgs(MouseButtons.Left, 1, bounds.X + 5, bounds.Y + bounds.Height / 2, 0);
+                typeof(Control).GetMethod("OnMouseClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(list, new object[] { click });
+            });
+        }
+    }
+}
