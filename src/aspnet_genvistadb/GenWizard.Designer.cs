@@ -186,6 +186,7 @@ namespace aspnet_genvistadb
             this.stepColumn,
             this.progressColumn,
             this.completeColumn});
+            this.stepsListView.FullRowSelect = true;
             this.stepsListView.GridLines = true;
             listViewGroup1.Header = "ListViewGroup";
             listViewGroup1.Name = "stepsListViewGroup";

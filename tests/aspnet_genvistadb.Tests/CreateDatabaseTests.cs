@@ -1,4 +1,7 @@
+using System;
+using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using VistaDB;
 using VistaDB.DDA;
@@ -65,13 +68,24 @@ namespace aspnet_genvistadb.Tests
             }
         }
 
+        /// <summary>
+        /// Presses and releases the left button over the step's +/- box, through the window
+        /// messages that a mouse sends to the control under it.
+        /// </summary>
         static void ClickRow(WizardRun run, ListView list, string step)
         {
             run.Do(() =>
             {
                 var bounds = list.Items[step].Bounds;
-                var click = new MouseEventArgs(MouseButtons.Left, 1, bounds.X + 5, bounds.Y + bounds.Height / 2, 0);
-                typeof(Control).GetMethod("OnMouseClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(list, new object[] { click });
+                var point = new Point(bounds.X + 8, bounds.Y + bounds.Height / 2);
+                // Mono draws the rows, and takes their clicks, on a child that Controls leaves out,
+                // and reads where the pointer is rather than where the message says.
+                Control target = (Control)typeof(ListView).GetField("item_control", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(list) ?? list;
+                Cursor.Position = list.PointToScreen(point);
+                point = target.PointToClient(Cursor.Position);
+                var wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
+                foreach (int message in new[] { 0x0201, 0x0202 })
+                    wndProc.Invoke(target, new object[] { Message.Create(target.Handle, message, (IntPtr)(message == 0x0201 ? 1 : 0), (IntPtr)((point.Y << 16) | point.X)) });
             });
         }
     }
