@@ -37,16 +37,7 @@ namespace VistaDB.DDA
 
         public IVistaDBDatabase CreateDatabase(string fileName, bool stayExclusive, string encryptionKey, int pageSize, int lcid, bool caseSensitive)
         {
-            FileStream file;
-            try
-            {
-                file = new FileStream(fileName, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.None);
-            }
-            catch (IOException e)
-            {
-                throw new VistaDBException(118, "Cannot create database " + fileName + ": " + e.Message, e);
-            }
-            var database = new Database(file, new DatabaseData { Key = encryptionKey ?? string.Empty });
+            var database = new Database(Database.Lock(fileName, FileMode.CreateNew), new DatabaseData { Key = encryptionKey ?? string.Empty });
             database.Save();
             return database;
         }
@@ -120,25 +111,7 @@ namespace VistaDB.DDA
         /// </summary>
         internal static Database Open(string fileName, string encryptionKey)
         {
-            FileStream file;
-            try
-            {
-                file = new FileStream(fileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
-                try
-                {
-                    file.Lock(0, long.MaxValue);
-                }
-                catch
-                {
-                    file.Dispose();
-                    throw;
-                }
-            }
-            catch (IOException e)
-            {
-                throw new VistaDBException(117, "Database " + fileName + " is open in another process: " + e.Message, e);
-            }
-
+            FileStream file = Lock(fileName, FileMode.Open);
             DatabaseData data;
             try
             {
@@ -159,6 +132,32 @@ namespace VistaDB.DDA
                 throw new VistaDBException(116, "Database " + fileName + " is encrypted with another password.");
             }
             return new Database(file, data);
+        }
+
+        /// <summary>
+        /// Opens the file for this database alone: FileShare.None keeps out this process, and
+        /// FileStream.Lock the others.
+        /// </summary>
+        internal static FileStream Lock(string fileName, FileMode mode)
+        {
+            try
+            {
+                var file = new FileStream(fileName, mode, FileAccess.ReadWrite, FileShare.None);
+                try
+                {
+                    file.Lock(0, long.MaxValue);
+                }
+                catch
+                {
+                    file.Dispose();
+                    throw;
+                }
+                return file;
+            }
+            catch (IOException e)
+            {
+                throw new VistaDBException(117, "Database " + fileName + " can't be opened exclusively: " + e.Message, e);
+            }
         }
 
         internal byte[] ReadFile()

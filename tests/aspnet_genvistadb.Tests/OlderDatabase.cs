@@ -7,9 +7,10 @@ namespace aspnet_genvistadb.Tests
 {
     /// <summary>
     /// Writes, through the engine, a file whose tables are in their older design: GUID keys and
-    /// references only, and aspnet_Profile with its packed property columns. It holds two
-    /// applications, three users spread over both, two roles, users in roles, memberships and
-    /// packed profiles. A user3Application that no application has leaves that user orphaned.
+    /// references only, IsAnonymous as a number, and aspnet_Profile with its packed property
+    /// columns. It holds two applications, three users spread over both, two roles, users in
+    /// roles, memberships and packed profiles. A user3Application that no application has leaves
+    /// that user orphaned.
     /// </summary>
     static class OlderDatabase
     {
@@ -26,9 +27,9 @@ namespace aspnet_genvistadb.Tests
                 Index(db, "aspnet_Applications", "LoweredApplicationName");
                 Rows(db, "aspnet_Applications", "ApplicationId;ApplicationName", new object[] { App1, "A1" }, new object[] { App2, "A2" });
 
-                Table(db, "aspnet_Users", "UserId", "UserId UniqueIdentifier", "ApplicationId UniqueIdentifier", "UserName NVarChar 256", "LoweredUserName NVarChar 256", "MobileAlias NVarChar 16 null", "IsAnonymous Bit", "LastActivityDate DateTime");
+                Table(db, "aspnet_Users", "UserId", "UserId UniqueIdentifier", "ApplicationId UniqueIdentifier", "UserName NVarChar 256", "LoweredUserName NVarChar 256", "MobileAlias NVarChar 16 null", "IsAnonymous Int", "LastActivityDate DateTime");
                 Index(db, "aspnet_Users", "ApplicationId;LoweredUserName");
-                Rows(db, "aspnet_Users", "UserId;ApplicationId;UserName", new object[] { User1, App2, "U1" }, new object[] { User2, App1, "U2" }, new object[] { User3, user3Application ?? App2, "U3" });
+                Rows(db, "aspnet_Users", "UserId;ApplicationId;UserName;IsAnonymous", new object[] { User1, App2, "U1", 0 }, new object[] { User2, App1, "U2", 1 }, new object[] { User3, user3Application ?? App2, "U3", 0 });
 
                 Table(db, "aspnet_Roles", "RoleId", "RoleId UniqueIdentifier", "ApplicationId UniqueIdentifier", "RoleName NVarChar 256", "LoweredRoleName NVarChar 256", "Description NVarChar 256 null");
                 Rows(db, "aspnet_Roles", "RoleId;ApplicationId;RoleName", new object[] { Role1, App1, "R1" }, new object[] { Role2, App2, "R2" });

@@ -20,7 +20,7 @@ namespace aspnet_genvistadb.Tests
             using (var db = dda.OpenDatabase(file, VistaDBDatabaseOpenMode.ExclusiveReadWrite, null))
             {
                 Assert.Equal(new[] { "1|A1", "2|A2" }, Read(db, "aspnet_Applications", "ApplicationRowId;ApplicationName"));
-                Assert.Equal(new[] { "1|2|U1", "2|1|U2", "3|2|U3" }, Read(db, "aspnet_Users", "UserRowId;ApplicationRowId;UserName"));
+                Assert.Equal(new[] { "1|2|U1|False", "2|1|U2|True", "3|2|U3|False" }, Read(db, "aspnet_Users", "UserRowId;ApplicationRowId;UserName;IsAnonymous"));
                 Assert.Equal(new[] { "1|1|R1", "2|2|R2" }, Read(db, "aspnet_Roles", "RoleRowId;ApplicationRowId;RoleName"));
                 Assert.Equal(new[] { "3|2", "2|1" }, Read(db, "aspnet_UsersInRoles", "UserRowId;RoleRowId"));
                 Assert.Equal(new[] { "2|1", "1|2" }, Read(db, "aspnet_Membership", "UserRowId;ApplicationRowId"));
