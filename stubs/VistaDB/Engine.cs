@@ -225,15 +225,14 @@ namespace VistaDB.DDA
         {
             TableData old = GetTable(tableName);
             TableData table = ((TableData)schema).CopyDesign();
+            List<int> oldIndexes = table.ColumnList.ConvertAll(delegate(ColumnInfo c) { return old.ColumnList.IndexOf(old.Columns[c.Name]); });
             foreach (object[] oldRow in old.Rows)
             {
                 var row = new object[table.ColumnList.Count];
                 for (int i = 0; i < row.Length; i++)
                 {
-                    ColumnInfo column = table.ColumnList[i];
-                    int oldIndex = old.ColumnList.IndexOf(old.Columns[column.Name]);
-                    if (oldIndex >= 0)
-                        row[i] = TableData.ToColumnType(column.Type, oldRow[oldIndex]);
+                    if (oldIndexes[i] >= 0)
+                        row[i] = TableData.ToColumnType(table.ColumnList[i].Type, oldRow[oldIndexes[i]]);
                 }
                 table.Rows.Add(row);
             }
