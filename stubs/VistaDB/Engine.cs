@@ -136,7 +136,8 @@ namespace VistaDB.DDA
 
         /// <summary>
         /// Opens the file for this database alone: FileShare.None keeps out this process, and
-        /// FileStream.Lock the others.
+        /// FileStream.Lock the others. A sharing or lock violation is error 117; any other failure
+        /// goes on as it is.
         /// </summary>
         internal static FileStream Lock(string fileName, FileMode mode)
         {
@@ -154,7 +155,7 @@ namespace VistaDB.DDA
                 }
                 return file;
             }
-            catch (IOException e)
+            catch (IOException e) when (e.HResult == unchecked((int)0x80070020) || e.HResult == unchecked((int)0x80070021))
             {
                 throw new VistaDBException(117, "Database " + fileName + " can't be opened exclusively: " + e.Message, e);
             }

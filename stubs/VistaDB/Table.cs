@@ -105,10 +105,15 @@ namespace VistaDB.DDA
                 throw new VistaDBException(308, "Foreign key " + constraintName + " does not match the primary key of " + primaryTable + ".");
             foreach (object[] row in data.Rows)
             {
-                var key = new object[columns.Length];
+                var key = new object[primary.ColumnList.Count];
+                bool hasNull = false;
                 for (int i = 0; i < columns.Length; i++)
-                    key[i] = row[data.ColumnList.IndexOf(data.GetColumn(columns[i]))];
-                if (Array.IndexOf(key, null) < 0 && primary.Rows.FindIndex(delegate(object[] p) { return primary.SameKey(primaryKey.Columns, key, p); }) < 0)
+                {
+                    object value = row[data.ColumnList.IndexOf(data.GetColumn(columns[i]))];
+                    key[primary.ColumnList.IndexOf(primary.GetColumn(primaryKey.Columns[i]))] = value;
+                    hasNull |= value == null;
+                }
+                if (!hasNull && primary.Rows.FindIndex(delegate(object[] p) { return primary.SameKey(primaryKey.Columns, key, p); }) < 0)
                     throw new VistaDBException(309, "Foreign key " + constraintName + " refers to a row that " + primaryTable + " lacks.");
             }
             data.Indexes.Add(new IndexInfo { Name = constraintName, Expression = foreignKey, FKConstraint = true });
