@@ -294,6 +294,7 @@ namespace aspnet_genvistadb
                     propNameCol.Value = null;
                     propStringCol.Value = null;
                     propBinaryCol.Value = null;
+                    returnResult = true;
 
                     // Packed names are groups of four, name:type:start:length. Example
                     // "Color:S:0:3:Age:S:3:2" gives Color = chars 0..2 and Age = chars 3..4 of the
@@ -355,8 +356,8 @@ namespace aspnet_genvistadb
                 }
             }
 
-            // This always returns false, even when the row was rewritten. The caller posts the row
-            // only if SyncReltationshipByGuid reported a change.
+            // This returns true whenever the row was rewritten, so the caller posts it even if
+            // SyncReltationshipByGuid reported no change.
             return returnResult;
         }
 
@@ -411,11 +412,11 @@ namespace aspnet_genvistadb
                     // the other conversion loops.
                     dbTable.CurrentRow = row;
                     dbTable.Post();
+                    returnResult++;
                 }
             }
 
-            // This always returns 0, so rows inserted here are not added to the count reported by
-            // AspNet_Profile.
+            // The rows inserted here are added to the count reported by AspNet_Profile.
             return returnResult;
         }
         #endregion

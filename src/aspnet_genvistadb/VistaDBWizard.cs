@@ -480,7 +480,7 @@ namespace aspnet_genvistadb
 			{
 				if (table.Relationships.Count > 0)
 				{
-					table.CreateRelationships(database);
+					table.CreateRelationships(database).Dispose();
 				}
 				reportProgress(0, new SubStepCompletedEventArgs("DBInit", table.Name));
 			}
