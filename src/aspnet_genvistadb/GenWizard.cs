@@ -177,8 +177,6 @@ namespace aspnet_genvistadb
 
         private void stepsListView_DrawSubItem(object sender, DrawListViewSubItemEventArgs e)
         {
-            ListView lv = (ListView)sender;
-
             switch (e.SubItem.Name)
             {
                 case "P":

@@ -458,25 +458,23 @@ namespace aspnet_genvistadb
 		{
 			foreach (var schemaTable in tables)
 			{
-				((SchemaTable)schemaTable).AlterTable(database, true);
+				schemaTable.AlterTable(database, true);
 			}
 		}
 		static void CreateNewTables(List<ISchemaTable> tables, IVistaDBDatabase database, ProgressReporter reportProgress)
 		{
 			foreach (var table in tables)
 			{
-				using (IVistaDBTableSchema schema = ((SchemaTable)table).GenerateNewTable(database))
+				using (IVistaDBTableSchema schema = table.GenerateNewTable(database))
 				{
-					using (IVistaDBTable vtable = database.CreateTable(schema, true, false))
-					{
-					}
+					database.CreateTable(schema, true, false).Dispose();
 				}
 			}
 		}
 		static void CreateRelationships(List<ISchemaTable> tables, IVistaDBDatabase database, ProgressReporter reportProgress)
 		{
 			// create relationship, since all tables now exists
-			foreach (SchemaTable table in tables)
+			foreach (var table in tables)
 			{
 				if (table.Relationships.Count > 0)
 				{
@@ -640,7 +638,7 @@ namespace aspnet_genvistadb
 				{
 					// A parent with no sub-steps yet starts collapsed, so its first sub-step stays
 					// hidden until the parent is opened.
-					parentState = (ProgressDisplayState)(parentItem.Tag = ProgressDisplayState.Closed);
+					parentItem.Tag = parentState = ProgressDisplayState.Closed;
 				}
 				if (parentState == ProgressDisplayState.Open)
 				{
