@@ -114,24 +114,24 @@ namespace aspnet_genvistadb
 
             foreach (var rel in table.Relationships)
             {
-                IVistaDBTable temp;
+                IVistaDBTable primaryTable;
                 // Primary tables are opened once per conversion and cached in the context.
                 // CleanupRelationshipSyncContext closes them when the scan finishes.
                 if (!context.ContainsKey(table.Name + "_relTable_" + rel.PrimaryTable.Name))
                 {
-                    temp = database.OpenTable(rel.PrimaryTable.Name, true, true);
-                    context.Add(table.Name + "_relTable_" + rel.PrimaryTable.Name, temp);
+                    primaryTable = database.OpenTable(rel.PrimaryTable.Name, true, true);
+                    context.Add(table.Name + "_relTable_" + rel.PrimaryTable.Name, primaryTable);
                 }
                 else
                 {
-                    temp = (IVistaDBTable)context[table.Name + "_relTable_" + rel.PrimaryTable.Name];
+                    primaryTable = (IVistaDBTable)context[table.Name + "_relTable_" + rel.PrimaryTable.Name];
                 }
 
-                IVistaDBColumn[] primaryCols = new IVistaDBColumn[rel.Columns.Count];
-                IVistaDBColumn[] foreignCols = new IVistaDBColumn[rel.Columns.Count];
+                IVistaDBColumn[] rowIdCols = new IVistaDBColumn[rel.Columns.Count];
+                IVistaDBColumn[] guidCols = new IVistaDBColumn[rel.Columns.Count];
                 string[] otherCols = new string[rel.Columns.Count];
 
-                for (int index = 0; index < primaryCols.Length; index++)
+                for (int index = 0; index < rowIdCols.Length; index++)
                 {
                     // Each relationship column is a RowId column on this table. It is paired with
                     // an Id column of the same base name, which holds the GUID carried over from
@@ -139,10 +139,10 @@ namespace aspnet_genvistadb
                     // the primary table and its renumbered key is copied into the RowId column.
                     string otherCol = rel.Columns[index].Replace("RowId", "Id");
                     otherCols[index] = otherCol;
-                    // The primary and foreign arrays hold columns of the current row. Assigning to
-                    // primaryCols later writes the new key into this row.
-                    primaryCols[index] = row[rel.Columns[index]];
-                    foreignCols[index] = row[otherCol];
+                    // Both arrays hold columns of the current row, so assigning to rowIdCols later
+                    // writes the new key into this row.
+                    rowIdCols[index] = row[rel.Columns[index]];
+                    guidCols[index] = row[otherCol];
 
                 }
 
@@ -150,30 +150,30 @@ namespace aspnet_genvistadb
                 // once and reused for every row.
                 string indexName = table.Name + "_Lookup_" + string.Join("_", otherCols);
 
-                if (temp.TemporaryIndexes[indexName] == null)
+                if (primaryTable.TemporaryIndexes[indexName] == null)
                 {
-                    temp.CreateTemporaryIndex(indexName, string.Join(";", otherCols), false);
+                    primaryTable.CreateTemporaryIndex(indexName, string.Join(";", otherCols), false);
                 }
 
-                temp.ActiveIndex = indexName;
-                IVistaDBRow key = temp.CurrentKey;
+                primaryTable.ActiveIndex = indexName;
+                IVistaDBRow key = primaryTable.CurrentKey;
                 key.InitTop();
 
-                for (int index = 0; index < foreignCols.Length; index++)
+                for (int index = 0; index < guidCols.Length; index++)
                 {
-                    key[foreignCols[index].Name].Value = foreignCols[index].Value;
+                    key[guidCols[index].Name].Value = guidCols[index].Value;
                 }
 
                 // When no primary row matches the GUID, the RowId columns are left unchanged and
                 // that relationship adds no change.
-                if (temp.Find(key, indexName, false, false))
+                if (primaryTable.Find(key, indexName, false, false))
                 {
-                    for (int index = 0; index < primaryCols.Length; index++)
+                    for (int index = 0; index < rowIdCols.Length; index++)
                     {
                         // The value is read from the primary-table column with the same name as
                         // the local RowId column. So the primary table must carry a column of that
                         // name, normally its renumbered identity.
-                        primaryCols[index].Value = temp.CurrentRow[primaryCols[index].Name].Value;
+                        rowIdCols[index].Value = primaryTable.CurrentRow[rowIdCols[index].Name].Value;
                     }
 
                     returnResult = true;
@@ -299,11 +299,11 @@ namespace aspnet_genvistadb
                     // Packed names are groups of four, name:type:start:length. Example
                     // "Color:S:0:3:Age:S:3:2" gives Color = chars 0..2 and Age = chars 3..4 of the
                     // value string. A trailing group with fewer than four parts is ignored.
-                    for (int length = 0; (length + 3) < propNames.Length; length += 4)
+                    for (int offset = 0; (offset + 3) < propNames.Length; offset += 4)
                     {
-                        string name = propNames[length];
-                        int start = Int32.Parse(propNames[length + 2]);
-                        int len = Int32.Parse(propNames[length + 3]);
+                        string name = propNames[offset];
+                        int start = Int32.Parse(propNames[offset + 2]);
+                        int len = Int32.Parse(propNames[offset + 3]);
 
                         string value = null;
                         byte[] data = null;
@@ -312,11 +312,11 @@ namespace aspnet_genvistadb
                         // yield data. Any other entry, or a zero length, stores null for both
                         // value and data. A start or length past the end of the string or byte
                         // array throws.
-                        if (propNames[length + 1].Equals("S") && (start >= 0) && (len > 0))
+                        if (propNames[offset + 1].Equals("S") && (start >= 0) && (len > 0))
                         {
                             value = (propString.Substring(start, len));
                         }
-                        else if (propNames[length + 1].Equals("B") && (start >= 0) && (len > 0))
+                        else if (propNames[offset + 1].Equals("B") && (start >= 0) && (len > 0))
                         {
                             data = new byte[len];
                             Buffer.BlockCopy(propBinary, start, data, 0, len);
@@ -326,7 +326,7 @@ namespace aspnet_genvistadb
                         // Every later property is queued and inserted as a new row after the scan
                         // ends. Inserting during the scan would move the cursor of the table being
                         // walked.
-                        if (length > 0)
+                        if (offset > 0)
                         {
                             Dictionary<string, object> cols = new Dictionary<string, object>();
                             for (int index = 0; index < row.Count; index++)
