@@ -931,25 +931,23 @@ namespace aspnet_genvistadb
 
 			public SchemaRelationship(XmlNode relNode, List<ISchemaTable> tables, XmlNamespaceManager namespaces)
 			{
-				{
-					this._name = relNode.Attributes["name"].Value;
-					this._desc = relNode.Attributes["msprop:fk_description"].Value;
-					string primaryKey = relNode.Attributes["refer"].Value;
-					// The primary table is the first table that has an index whose name equals the
-					// keyref's refer attribute. This means unique and primary indexes must be
-					// loaded before relationships are built. If no table matches, the primary
-					// table stays null.
-					Predicate<ISchemaIndex> matchIndex = delegate(ISchemaIndex match) { return match.Name.Equals(primaryKey); };
-					this._table = tables.Find(delegate(ISchemaTable match)
+				this._name = relNode.Attributes["name"].Value;
+				this._desc = relNode.Attributes["msprop:fk_description"].Value;
+				string primaryKey = relNode.Attributes["refer"].Value;
+				// The primary table is the first table that has an index whose name equals the
+				// keyref's refer attribute. This means unique and primary indexes must be
+				// loaded before relationships are built. If no table matches, the primary
+				// table stays null.
+				Predicate<ISchemaIndex> matchIndex = delegate(ISchemaIndex match) { return match.Name.Equals(primaryKey); };
+				this._table = tables.Find(delegate(ISchemaTable match)
+					{
+						if (match.Indexes.Find(matchIndex) != null)
 						{
-							if (match.Indexes.Find(matchIndex) != null)
-							{
-								return true;
-							}
-							return false;
+							return true;
 						}
-					);
-				}
+						return false;
+					}
+				);
 				this._cols = GetRelationColumnsFromXml(relNode, namespaces);
 			}
 
