@@ -139,8 +139,8 @@ namespace aspnet_genvistadb
                     // the primary table and its renumbered key is copied into the RowId column.
                     string otherCol = rel.Columns[index].Replace("RowId", "Id");
                     otherCols[index] = otherCol;
-                    // Both arrays hold columns of the current row, so assigning to rowIdCols later
-                    // writes the new key into this row.
+                    // rowIdCols and guidCols hold columns of the current row, so assigning to
+                    // rowIdCols later writes the new key into this row.
                     rowIdCols[index] = row[rel.Columns[index]];
                     guidCols[index] = row[otherCol];
 
